@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using WebSocketSharp;
+using Logger = NCLog.Logger;
 
 namespace NcStreamer.Remote
 {
@@ -507,9 +508,8 @@ namespace NcStreamer.Remote
                     case MessageType.StreamingStopEvent:
                         OnStopEvent(response.Source);
                         break;
-                    // Replies to RequestStreamingUrl are matched here on the request's type
-                    // number.
-                    case MessageType.StreamingUrlRequest:
+                    // Replies to RequestStreamingUrl.
+                    case MessageType.StreamingUrlResponse:
                         if (error.IsNullOrEmpty())
                         {
                             OnStreamingUrlResponse();
@@ -796,7 +796,7 @@ namespace NcStreamer.Remote
 
             string value = JsonConvert.SerializeObject(new Dictionary<string, string>
             {
-                { "type", ((int)MessageType.SettingsChromaKeySimilarityResponse).ToString() }, { "similarity", similarity.ToString() }
+                { "type", ((int)MessageType.SettingsChromaKeySimilarityRequest).ToString() }, { "similarity", similarity.ToString() }
             });
             _WebSocket.Send(value);
         }
