@@ -134,12 +134,14 @@ namespace NcStreamer.Remote.Tests
             _Tool.Expect("Exit");
             _Tool.Expect("Disconnect");
             Assert.True(_Tool.Tool.WaitForExit(5000));
+            Assert.False(NcStreamerRemote.ExistsStreamer());
 
             // The socket library reports a refused connection through its close event alone.
             _Client.Reconnect();
             _Tool.Expect("Disconnect");
 
             _Tool.StartTool();
+            Assert.True(NcStreamerRemote.ExistsStreamer());
             _Client.Reconnect();
             _Tool.Expect("Connect");
             Assert.Equal(WebSocketState.Open, _Client.GetState());
