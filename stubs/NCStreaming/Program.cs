@@ -70,7 +70,10 @@ namespace NCStreaming
             server.Start();
             Console.WriteLine("listening on ws://[::1]:{0}/", port);
 
+            // The client drops a reply whose connection closes as it arrives, so the tool closes
+            // a moment after its exit reply.
             _Exited.WaitOne();
+            Thread.Sleep(200);
             server.Stop();
             Console.WriteLine("exited");
             return 0;
@@ -204,7 +207,6 @@ namespace NCStreaming
                         break;
                     case MessageType.NcStreamerExitRequest:
                         Reply(MessageType.NcStreamerExitResponse, error);
-                        Sessions.CloseSession(ID);
                         _Exited.Set();
                         return;
                     default:
