@@ -2,16 +2,24 @@
 // endpoint on ws://[::1]:PORT/, holds the tool's state and answers each request the way the
 // client reads it, without streaming anything. Start it as
 //     NCStreaming [--port N] [--user NAME] [--webcam ID]... [--mic ID=NAME]...
+// It serves through ASP.NET Core's Kestrel: websocket-sharp's server calls Delegate.BeginInvoke,
+// which .NET does not support, when a request arrives while it still opens the connection.
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Logging;
 using NcStreamer.Remote;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.WebSockets;
+using System.Text;
 using System.Threading;
-using WebSocketSharp;
-using WebSocketSharp.Server;
+using System.Threading.Tasks;
 
 namespace NCStreaming
 {
@@ -65,29 +73,94 @@ namespace NCStreaming
                 }
             }
 
-            var server = new WebSocketServer(IPAddress.IPv6Loopback, port);
-            server.AddWebSocketService<Session>("/");
-            server.Start();
+            WebApplicationBuilder builder = WebApplication.CreateSlimBuilder();
+            builder.Logging.ClearProviders();
+            builder.WebHost.ConfigureKestrel(kestrel => kestrel.Listen(IPAddress.IPv6Loopback, port));
+            WebApplication server = builder.Build();
+            server.UseWebSockets();
+            server.Run(Serve);
+            server.StartAsync().Wait();
             Console.WriteLine("listening on ws://[::1]:{0}/", port);
 
-            // The client drops a reply whose connection closes as it arrives, so the tool closes
-            // a moment after its exit reply.
             _Exited.WaitOne();
-            Thread.Sleep(200);
-            server.Stop();
+            server.StopAsync().Wait();
             Console.WriteLine("exited");
             return 0;
+        }
+
+        private static async Task Serve(HttpContext context)
+        {
+            if (!context.WebSockets.IsWebSocketRequest)
+            {
+                context.Response.StatusCode = 400;
+                return;
+            }
+            using (WebSocket socket = await context.WebSockets.AcceptWebSocketAsync())
+            {
+                await new Session(socket).Run();
+            }
         }
 
         /// <summary>
         /// One client connection. Each text message is one request whose values are all text.
         /// </summary>
-        private class Session : WebSocketBehavior
+        private class Session
         {
-            protected override void OnMessage(MessageEventArgs e)
+            private readonly WebSocket _Socket;
+            /// <summary>
+            /// What the request being answered sends back, in order, and whether it asks the tool
+            /// to exit.
+            /// </summary>
+            private readonly List<string> _Replies = new List<string>();
+            private bool _Exit;
+
+            public Session(WebSocket socket)
             {
-                Console.WriteLine("received: {0}", e.Data);
-                JObject request = JObject.Parse(e.Data);
+                _Socket = socket;
+            }
+
+            /// <summary>
+            /// Answers each message until the client closes the connection or asks the tool to exit.
+            /// </summary>
+            public async Task Run()
+            {
+                var buffer = new byte[4096];
+                var message = new MemoryStream();
+                while (_Socket.State == WebSocketState.Open)
+                {
+                    WebSocketReceiveResult result = await _Socket.ReceiveAsync(buffer, CancellationToken.None);
+                    if (result.MessageType == WebSocketMessageType.Close)
+                    {
+                        await _Socket.CloseAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None);
+                        return;
+                    }
+                    message.Write(buffer, 0, result.Count);
+                    if (result.EndOfMessage)
+                    {
+                        OnMessage(Encoding.UTF8.GetString(message.ToArray()));
+                        message.SetLength(0);
+                        foreach (string reply in _Replies)
+                        {
+                            Console.WriteLine("sent: {0}", reply);
+                            await _Socket.SendAsync(Encoding.UTF8.GetBytes(reply), WebSocketMessageType.Text, true, CancellationToken.None);
+                        }
+                        _Replies.Clear();
+                        if (_Exit)
+                        {
+                            // The client drops a reply whose connection closes as it arrives, so
+                            // the tool closes a moment after it.
+                            await Task.Delay(200);
+                            await _Socket.CloseAsync(WebSocketCloseStatus.NormalClosure, "exit", CancellationToken.None);
+                            _Exited.Set();
+                        }
+                    }
+                }
+            }
+
+            private void OnMessage(string data)
+            {
+                Console.WriteLine("received: {0}", data);
+                JObject request = JObject.Parse(data);
                 var type = (MessageType)int.Parse((string)request["type"]);
                 lock (_Lock)
                 {
@@ -207,7 +280,7 @@ namespace NCStreaming
                         break;
                     case MessageType.NcStreamerExitRequest:
                         Reply(MessageType.NcStreamerExitResponse, error);
-                        _Exited.Set();
+                        _Exit = true;
                         return;
                     default:
                         Console.WriteLine("unknown type: {0}", (int)type);
@@ -223,7 +296,7 @@ namespace NCStreaming
             }
 
             /// <summary>
-            /// Sends "type" as a number with the given fields, leaving out those that are null.
+            /// Queues "type" as a number with the given fields, leaving out those that are null.
             /// </summary>
             private void Reply(MessageType type, Dictionary<string, object> fields)
             {
@@ -232,9 +305,7 @@ namespace NCStreaming
                 {
                     message[field.Key] = JToken.FromObject(field.Value);
                 }
-                string text = message.ToString(Formatting.None);
-                Console.WriteLine("sent: {0}", text);
-                Send(text);
+                _Replies.Add(message.ToString(Formatting.None));
             }
         }
     }

@@ -23,6 +23,9 @@ namespace NcStreamer.Remote.Tests
 
         public ToolFixture()
         {
+            // The tests block a pool thread while they wait for events. With the pool's few threads
+            // the socket's reads then lag, and a reply read after the close that follows it is lost.
+            ThreadPool.SetMinThreads(16, 16);
             var listener = new TcpListener(IPAddress.IPv6Loopback, 0);
             listener.Start();
             Port = (ushort)((IPEndPoint)listener.LocalEndpoint).Port;
