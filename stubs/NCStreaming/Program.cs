@@ -176,7 +176,7 @@ namespace NCStreaming
                     case MessageType.StreamingStatusRequest:
                         Reply(MessageType.StreamingStatusResponse, new Dictionary<string, object>
                         {
-                            { "status", _OnAir ? "onAir" : "standby" }, { "sourceTitle", _OnAir ? _Title : "" },
+                            { "status", _OnAir ? "onAir" : "standby" }, { "sourceTitle", _Title },
                             { "userName", _User }, { "quality", _Quality }
                         });
                         return;
