@@ -2,6 +2,7 @@ using NCLog;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Runtime.InteropServices;
 using WebSocketSharp;
 using Logger = NCLog.Logger;
@@ -652,13 +653,11 @@ namespace NcStreamer.Remote
 
             _IsBusy = true;
 
-            // Floats are turned into text with the current culture, so under a culture with a
-            // comma decimal separator 0.5 is sent as "0,5".
             string value = JsonConvert.SerializeObject(new Dictionary<string, string>
             {
                 { "type", ((int)MessageType.SettingsWebcamOnRequest).ToString() }, { "device_id", deviceId },
-                { "normal_width", normalWidth.ToString() }, { "normal_height", normalHeight.ToString() },
-                { "normal_x", normalX.ToString() }, { "normal_y", normalY.ToString() }
+                { "normal_width", normalWidth.ToString(CultureInfo.InvariantCulture) }, { "normal_height", normalHeight.ToString(CultureInfo.InvariantCulture) },
+                { "normal_x", normalX.ToString(CultureInfo.InvariantCulture) }, { "normal_y", normalY.ToString(CultureInfo.InvariantCulture) }
             });
             _WebSocket.Send(value);
         }
@@ -698,7 +697,7 @@ namespace NcStreamer.Remote
             string value = JsonConvert.SerializeObject(new Dictionary<string, string>
             {
                 { "type", ((int)MessageType.SettingsWebcamSizeRequest).ToString() },
-                { "normal_width", normalWidth.ToString() }, { "normal_height", normalHeight.ToString() },
+                { "normal_width", normalWidth.ToString(CultureInfo.InvariantCulture) }, { "normal_height", normalHeight.ToString(CultureInfo.InvariantCulture) },
             });
             _WebSocket.Send(value);
         }
@@ -718,7 +717,7 @@ namespace NcStreamer.Remote
             string value = JsonConvert.SerializeObject(new Dictionary<string, string>
             {
                 { "type", ((int)MessageType.SettingsWebcamPositionRequest).ToString() },
-                { "normal_x", normalX.ToString() }, { "normal_y", normalY.ToString() }
+                { "normal_x", normalX.ToString(CultureInfo.InvariantCulture) }, { "normal_y", normalY.ToString(CultureInfo.InvariantCulture) }
             });
             _WebSocket.Send(value);
         }
@@ -834,7 +833,7 @@ namespace NcStreamer.Remote
 
             string value = JsonConvert.SerializeObject(new Dictionary<string, string>
             {
-                { "type", ((int)MessageType.SettingsMicOnRequest).ToString() }, { "device_id", deviceId }, { "volume", volume.ToString() },
+                { "type", ((int)MessageType.SettingsMicOnRequest).ToString() }, { "device_id", deviceId }, { "volume", volume.ToString(CultureInfo.InvariantCulture) },
             });
             _WebSocket.Send(value);
         }

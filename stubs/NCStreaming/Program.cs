@@ -13,6 +13,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -231,6 +232,11 @@ namespace NCStreaming
                             error = "unknown device";
                             break;
                         }
+                        if (!AreNumbers(request, "normal_width", "normal_height", "normal_x", "normal_y"))
+                        {
+                            error = "bad value";
+                            break;
+                        }
                         _WebcamId = (string)request["device_id"];
                         _WebcamSize = request["normal_width"] + "x" + request["normal_height"];
                         _WebcamPosition = request["normal_x"] + "," + request["normal_y"];
@@ -239,9 +245,19 @@ namespace NCStreaming
                         _WebcamId = null;
                         break;
                     case MessageType.SettingsWebcamSizeRequest:
+                        if (!AreNumbers(request, "normal_width", "normal_height"))
+                        {
+                            error = "bad value";
+                            break;
+                        }
                         _WebcamSize = request["normal_width"] + "x" + request["normal_height"];
                         break;
                     case MessageType.SettingsWebcamPositionRequest:
+                        if (!AreNumbers(request, "normal_x", "normal_y"))
+                        {
+                            error = "bad value";
+                            break;
+                        }
                         _WebcamPosition = request["normal_x"] + "," + request["normal_y"];
                         break;
                     case MessageType.SettingsChromaKeyOnRequest:
@@ -269,6 +285,11 @@ namespace NCStreaming
                             error = "unknown device";
                             break;
                         }
+                        if (!AreNumbers(request, "volume"))
+                        {
+                            error = "bad value";
+                            break;
+                        }
                         _MicId = (string)request["device_id"];
                         _MicVolume = (string)request["volume"];
                         break;
@@ -288,6 +309,14 @@ namespace NCStreaming
                 }
                 // Settings requests are answered with their own number plus one.
                 Reply(type + 1, error);
+            }
+
+            /// <summary>
+            /// Whether each of the fields is a number written with a decimal point, as the tool reads it.
+            /// </summary>
+            private static bool AreNumbers(JObject request, params string[] names)
+            {
+                return names.All(name => float.TryParse((string)request[name], NumberStyles.Float, CultureInfo.InvariantCulture, out _));
             }
 
             private void Reply(MessageType type, string error)

@@ -1,5 +1,6 @@
 using NcStreamer.Remote;
 using System;
+using System.Globalization;
 using WebSocketSharp;
 using Xunit;
 
@@ -80,13 +81,15 @@ namespace NcStreamer.Remote.Tests
         [Fact]
         public void WebcamSettings()
         {
+            // The numbers go out with a decimal point under a culture that writes a comma.
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             _Client.RequestWebcamSearch();
             _Tool.Expect("WebcamSearch cam0,cam1");
             _Client.RequestWebcamOn("cam1", 0.25f, 0.25f, 0.5f, 0.5f);
             _Tool.Expect("WebcamOn");
             _Client.RequestWebcamSize(0.5f, 0.5f);
             _Tool.Expect("WebcamSize");
-            _Client.RequestWebcamPosition(0f, 0f);
+            _Client.RequestWebcamPosition(0.1f, 0.2f);
             _Tool.Expect("WebcamPosition");
             _Client.RequestWebcamOff();
             _Tool.Expect("WebcamOff");
@@ -110,6 +113,7 @@ namespace NcStreamer.Remote.Tests
         [Fact]
         public void MicSettings()
         {
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             _Client.RequestMicSearch();
             _Tool.Expect("MicSearch m0=Desk,m1=Headset");
             _Client.RequestMicOn("m1", 0.8f);
